@@ -24,7 +24,7 @@ namespace FlpExtractor
             AppMode.Refresh();
             if (!AppMode.CanExport)
             {
-                var act = new ActivationWindow(AppMode.Trial.State == TrialState.Fresh
+                var act = new ActivationWindow(AppMode.Trial.State == TrialState.NotStarted
                     ? ActivationReason.First : ActivationReason.Expired);
                 // CanExport is checked again so a dialog closed with true but no export right
                 // still ends the app.

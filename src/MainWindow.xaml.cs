@@ -724,7 +724,7 @@ namespace FlpExtractor
                 // A first run and an ended trial open the activation window with different
                 // reasons.
                 var reason = AppMode.Trial.State == TrialState.NotStarted
-                    ? ActivationReason.FirstRun : ActivationReason.TrialEnded;
+                    ? ActivationReason.First : ActivationReason.Expired;
                 var w = new ActivationWindow(reason) { Owner = this };
                 w.ShowDialog();
                 AppMode.Refresh();
