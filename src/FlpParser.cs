@@ -23,6 +23,12 @@ internal static class FlpParser
 	private const int MaxContainerBytes = 1 << 20;
 	private const int MaxTextBytes = 8 << 20;
 
+	// Codepage 1252, used by Decode for ANSI-era text, is only available once this provider is registered.
+	static FlpParser()
+	{
+		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+	}
+
 	/// <summary>
 	/// The sharing flags let a project be read while another program still has it open for writing
 	/// or deleting.

@@ -60,6 +60,24 @@ namespace FlpExtractor.Tests
         }
 
         [Fact]
+        public void Parse_ReadsOlderProjectsTextAsCodepage1252()
+        {
+            string dir = TestEnv.NewDir();
+            string flp = Flp.Write(dir, "old.flp", Flp.File(
+                Flp.Ascii(199, "11.0.3"),
+                Flp.Ev(194, Encoding.Latin1.GetBytes("Café Müller\0")),
+                Flp.Ev(195, Encoding.Latin1.GetBytes("Noël über\r\nalles\0"))));
+
+            FlpInfo info = FlpParser.Parse(flp);
+
+            Assert.Equal("Café Müller", info.Title);
+            Assert.Equal("Noël über\nalles", info.InfoText);
+            Loc.Set(1, false);
+            Exporter.Export(flp, info, new ExportOptions(), out string outPath);
+            Assert.StartsWith("Info text\r\n=========\r\nNoël über\r\nalles\r\n", File.ReadAllText(outPath));
+        }
+
+        [Fact]
         public void Parse_RefusesFilesThatAreNoProject()
         {
             byte[] good = Flp.File(Flp.Ascii(199, "20.8.4"));
