@@ -279,8 +279,8 @@ namespace FlpExtractor
         {
             var op = new DoubleAnimation(hot ? 1 : 0, TimeSpan.FromMilliseconds(180));
             DropHot.BeginAnimation(OpacityProperty, op);
-            // When the drag ends, energy goes back to 1 if an export is running, otherwise to
-            // rest.
+            // When the drag ends, energy goes back to 1 if an export or a read is running,
+            // otherwise to rest.
             _energyTarget = hot ? 0.55 : (_busy ? 1.0 : 0.0);
         }
 
@@ -299,8 +299,8 @@ namespace FlpExtractor
         private void OnDropFiles(object sender, DragEventArgs e)
         {
             SetDragHot(false);
-            // The highlight is cleared even when the drop is then refused because an export is
-            // running.
+            // The highlight is cleared even when the drop is then refused because an export or a
+            // read is running.
             if (_busy) return;
             if (!e.Data.GetDataPresent(DataFormats.FileDrop)) return;
             var paths = e.Data.GetData(DataFormats.FileDrop) as string[];
@@ -335,6 +335,9 @@ namespace FlpExtractor
         private async void AddPaths(string[] paths)
         {
             if (_busy) return;
+            // _busy is held until the new items are read, so Extract, deletes, Clear and further
+            // adds cannot touch items that LoadItem is still filling in.
+            _busy = true;
             bool recurse = ChkRecurse.IsChecked == true;
             bool skipBackup = ChkSkipBackup.IsChecked == true;
             SetStatus(Loc.T("msg_scanning"));
@@ -360,6 +363,7 @@ namespace FlpExtractor
 
             if (fresh.Count == 0)
             {
+                _busy = false;
                 _energyTarget = 0;
                 // Nothing new either because nothing matched or because every match was already
                 // queued.
@@ -376,6 +380,7 @@ namespace FlpExtractor
                     new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 4 },
                     LoadItem));
 
+            _busy = false;
             _energyTarget = 0;
             // New items are appended at the end, so this selects the first of them. With 3 queued
             // and 2 new, the index is 3.
