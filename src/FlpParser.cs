@@ -181,9 +181,9 @@ internal static class FlpParser
 			if (data[i] == EvTimestamp && data[i + 1] == 16)
 			{
 				double oa = BitConverter.ToDouble(data, i + 2);
-				double seconds = BitConverter.ToDouble(data, i + 10);
+				double days = BitConverter.ToDouble(data, i + 10);
 				// The first candidate with both values in range is taken as the timestamp.
-				if (oa > 25569 && oa < 73050 && seconds >= 0 && seconds < 36500)
+				if (oa > 25569 && oa < 73050 && days >= 0 && days < 36500)
 				{
 					tsAt = i;
 					break;
@@ -230,10 +230,10 @@ internal static class FlpParser
 	private static bool ReadTimestamp(byte[] d, FlpInfo info)
 	{
 		double oa = BitConverter.ToDouble(d, 0);
-		double seconds = BitConverter.ToDouble(d, 8);
+		double days = BitConverter.ToDouble(d, 8);
 		bool validDate = !double.IsNaN(oa) && oa > 25569 && oa < 73050;
-		bool validSecs = !double.IsNaN(seconds) && !double.IsInfinity(seconds)
-			&& seconds >= 0 && seconds < 36500;
+		bool validDays = !double.IsNaN(days) && !double.IsInfinity(days)
+			&& days >= 0 && days < 36500;
 
 		if (validDate)
 		{
@@ -241,10 +241,10 @@ internal static class FlpParser
 			try { info.Started = DateTime.FromOADate(oa); } catch { }
 		}
 		// Returning false leaves GotTime unset, so a later copy can still supply the time.
-		if (!validSecs || (!validDate && seconds < 1e-6)) return false;
+		if (!validDays || (!validDate && days < 1e-6)) return false;
 
-		// 864000000000 ticks make one day, so the value counts days: 0.5 becomes 12 hours.
-		info.TimeWorked = TimeSpan.FromTicks((long)Math.Round(seconds * 864000000000.0));
+		// The value counts days: 0.5 becomes 12 hours.
+		info.TimeWorked = TimeSpan.FromTicks((long)Math.Round(days * TimeSpan.TicksPerDay));
 		info.HasTime = true;
 		return true;
 	}
