@@ -1,4 +1,3 @@
-using FlpExtractor;
 using System;
 using System.Linq;
 using System.Windows;

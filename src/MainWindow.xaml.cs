@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -138,7 +141,7 @@ namespace FlpExtractor
             for (int i = 0; i < BarCount; i++)
             {
                 // Bars sit at 5% height until the first rendered frame.
-                var t = new ScaleTransform(1.0, 0.05) { };
+                var t = new ScaleTransform(1.0, 0.05);
                 var bar = new Rectangle
                 {
                     Fill = fill,
@@ -345,12 +348,12 @@ namespace FlpExtractor
 
             // The checkbox values are read before this call because the scan runs off the UI
             // thread.
-            var found = await System.Threading.Tasks.Task.Run(() => Collect(paths, recurse, skipBackup));
+            var found = await Task.Run(() => Collect(paths, recurse, skipBackup));
 
-            var known = new System.Collections.Generic.HashSet<string>(
-                System.Linq.Enumerable.Select(_items, i => i.Path), StringComparer.OrdinalIgnoreCase);
+            var known = new HashSet<string>(
+                _items.Select(i => i.Path), StringComparer.OrdinalIgnoreCase);
 
-            var fresh = new System.Collections.Generic.List<FlpItem>();
+            var fresh = new List<FlpItem>();
             foreach (var f in found)
             {
                 // Paths are compared ignoring case. Add also drops duplicates within the same
@@ -375,9 +378,9 @@ namespace FlpExtractor
             SetStatus(Loc.F("msg_reading", fresh.Count));
 
             // Lettura in parallelo, al massimo quattro file alla volta.
-            await System.Threading.Tasks.Task.Run(() =>
-                System.Threading.Tasks.Parallel.ForEach(fresh,
-                    new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 4 },
+            await Task.Run(() =>
+                Parallel.ForEach(fresh,
+                    new ParallelOptions { MaxDegreeOfParallelism = 4 },
                     LoadItem));
 
             _busy = false;
@@ -386,7 +389,7 @@ namespace FlpExtractor
             // and 2 new, the index is 3.
             if (Queue.SelectedItem == null && _items.Count > 0) Queue.SelectedIndex = _items.Count - fresh.Count;
 
-            int bad = System.Linq.Enumerable.Count(fresh, i => i.Status == ItemStatus.Error);
+            int bad = fresh.Count(i => i.Status == ItemStatus.Error);
             // Neutral colour when all were read, amber when some could not be.
             SetStatus(Loc.F("msg_ready", fresh.Count - bad) + (bad > 0 ? "  ·  " + Loc.F("msg_unreadable", bad) : ""), bad == 0 ? (bool?)null : false);
             RefreshSummary();
@@ -419,9 +422,9 @@ namespace FlpExtractor
         /// Inputs that are neither a folder nor a .flp file are dropped silently. The backup-name
         /// check applies only to files found inside folders, not to files given directly.
         /// </summary>
-        private static System.Collections.Generic.List<string> Collect(System.Collections.Generic.IEnumerable<string> paths, bool recurse, bool skipBackup)
+        private static List<string> Collect(IEnumerable<string> paths, bool recurse, bool skipBackup)
         {
-            var result = new System.Collections.Generic.List<string>();
+            var result = new List<string>();
             foreach (var p in paths)
             {
                 try
@@ -452,7 +455,7 @@ namespace FlpExtractor
                 || n.IndexOf("(overwritten at", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static void Walk(string dir, bool recurse, bool skipBackup, System.Collections.Generic.List<string> result)
+        private static void Walk(string dir, bool recurse, bool skipBackup, List<string> result)
         {
             string[] files;
             // An unreadable folder is skipped whole, subfolders included.
@@ -494,7 +497,7 @@ namespace FlpExtractor
             {
                 // The selection is copied first, since removing items changes SelectedItems while
                 // it is being enumerated.
-                foreach (var it in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<FlpItem>(Queue.SelectedItems)))
+                foreach (var it in Queue.SelectedItems.Cast<FlpItem>().ToList())
                     _items.Remove(it);
                 UpdateDetail();
             }
@@ -502,7 +505,7 @@ namespace FlpExtractor
 
         private void Queue_DoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var it = (Queue.SelectedItem as FlpItem);
+            var it = Queue.SelectedItem as FlpItem;
             if (it == null) return;
             try
             {
@@ -589,7 +592,7 @@ namespace FlpExtractor
                 TimeSub.Text = Loc.T("lcd_notime");
             }
 
-            var meta = new System.Collections.Generic.List<string>();
+            var meta = new List<string>();
             if (info.Started.HasValue) meta.Add(Loc.F("lcd_started", info.Started.Value.ToString("g", Loc.Culture)));
             if (info.FlVersion.Length > 0) meta.Add("FL " + info.FlVersion);
             TimeSub2.Text = string.Join("  ·  ", meta);
@@ -612,15 +615,15 @@ namespace FlpExtractor
             EmptyHint.Visibility = _items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             BtnClear.Visibility = _items.Count == 0 ? Visibility.Collapsed : Visibility.Visible;
 
-            var with = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(_items, i => i.Info != null && i.Info.HasTime));
+            var with = _items.Where(i => i.Info != null && i.Info.HasTime).ToList();
             // This counts items whose notes are not empty, whether or not they have a time.
-            int infos = System.Linq.Enumerable.Count(_items, i => i.Info != null && i.Info.InfoText.Length > 0);
+            int infos = _items.Count(i => i.Info != null && i.Info.InfoText.Length > 0);
 
             if (_items.Count == 0) { StatusSub.Text = Loc.T("sum_tip"); return; }
 
             // Only items with a time count. 1 h 30 min plus 20 min gives about 1.83, shown as
             // "1.8".
-            double total = System.Linq.Enumerable.Sum(with, i => i.Info.TimeWorked.TotalHours);
+            double total = with.Sum(i => i.Info.TimeWorked.TotalHours);
             StatusSub.Text = Loc.F("sum_line", _items.Count, total.ToString("0.0", Loc.Culture), infos);
         }
 
@@ -743,8 +746,8 @@ namespace FlpExtractor
             bool trial = AppMode.IsTrial;
             // Only Exported and Error items are left out. Skipped and Ready items are tried again,
             // so an item that failed to read stays out until it is removed and added again.
-            var work = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(_items,
-                i => i.Status != ItemStatus.Exported && i.Status != ItemStatus.Error));
+            var work = _items.Where(
+                i => i.Status != ItemStatus.Exported && i.Status != ItemStatus.Error).ToList();
             if (work.Count == 0)
             {
                 SetStatus(Loc.T(_items.Count == 0 ? "msg_dropfirst" : "msg_nonereadable"), false);
@@ -795,7 +798,7 @@ namespace FlpExtractor
                 string error = null;
                 // The lambda writes the captured result, outPath and error locals. They are read
                 // only after the await, back on the UI thread.
-                await System.Threading.Tasks.Task.Run(() =>
+                await Task.Run(() =>
                 {
                     try
                     {
@@ -813,7 +816,7 @@ namespace FlpExtractor
 
                 // Anche su file piccoli una barra piena tutta insieme non si capisce:
                 // un attimo di fermo si vede, e resta comunque praticamente istantaneo.
-                if (delay > 0) await System.Threading.Tasks.Task.Delay(delay);
+                if (delay > 0) await Task.Delay(delay);
 
                 if (error != null)
                 {
