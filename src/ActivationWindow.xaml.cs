@@ -93,8 +93,8 @@ namespace FlpExtractor
                     HeadText.Text = Loc.T("act_head_first");
                     SubText.Text = Loc.T("act_sub_first");
                     BannerTitle.Text = Loc.T("act_banner_title");
-                    // The trial length is passed as a format argument to the localized text.
-                    BannerText.Text = Loc.F("act_banner_text", 5);
+                    // The per-run project limit is passed as a format argument to the localized text.
+                    BannerText.Text = Loc.F("act_banner_text", Trial.MaxProjectsPerRun);
                     BtnTrial.Content = Loc.T("act_btn_trial");
                     break;
             }
