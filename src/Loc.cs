@@ -125,8 +125,7 @@ namespace FlpExtractor
             string saved = null;
             // A failure while reading is swallowed. After Trim, an empty or whitespace-only file
             // counts as no preference.
-            if (string.IsNullOrEmpty(saved))
-                try { if (File.Exists(PrefFile)) saved = File.ReadAllText(PrefFile).Trim(); } catch { }
+            try { if (File.Exists(PrefFile)) saved = File.ReadAllText(PrefFile).Trim(); } catch { }
             // Default: the computer's UI language, else English.
             if (string.IsNullOrEmpty(saved))
                 saved = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
